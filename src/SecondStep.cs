@@ -1,0 +1,31 @@
+using System.Text.Json;
+using Tenon.Auth.Internal;
+
+namespace Tenon.Auth;
+
+/// <summary>
+/// Only Kind and UserId are required; the rest default to null, so one record can carry any kind of
+/// second step.
+/// </summary>
+public sealed record SecondStep(
+    SecondStepKind Kind,
+    Guid UserId,
+    Guid? FactorId = null,
+    FactorType? Method = null,
+    Guid? ChallengeId = null,
+    int? Number = null,
+    string? EmailSentTo = null,
+    DateTimeOffset? ExpiresAt = null);
+
+public sealed record SecondStepResult(
+    SecondStepStatus Status,
+    Guid? ChallengeId,
+    int? AttemptsRemaining,
+    int? RecoveryCodesRemaining,
+    string? ApprovedWith)
+{
+    /// <summary>
+    /// True only for the Approved status; every other status reads as not approved.
+    /// </summary>
+    public bool Approved => Status == SecondStepStatus.Approved;
+}
