@@ -15,7 +15,18 @@ public sealed record SecondStep(
     Guid? ChallengeId = null,
     int? Number = null,
     string? EmailSentTo = null,
-    DateTimeOffset? ExpiresAt = null);
+    DateTimeOffset? ExpiresAt = null)
+{
+    internal static SecondStep From(JsonElement j) => new(
+        JsonFields.Enum<SecondStepKind>(j, "kind"),
+        JsonFields.Guid(j, "userId"),
+        JsonFields.OptGuid(j, "factorId"),
+        JsonFields.OptStr(j, "method") is null ? null : JsonFields.Enum<FactorType>(j, "method"),
+        JsonFields.OptGuid(j, "challengeId"),
+        JsonFields.OptInt(j, "number"),
+        JsonFields.OptStr(j, "emailSentTo"),
+        JsonFields.OptTime(j, "expiresAt"));
+}
 
 public sealed record SecondStepResult(
     SecondStepStatus Status,
@@ -28,4 +39,11 @@ public sealed record SecondStepResult(
     /// True only for the Approved status; every other status reads as not approved.
     /// </summary>
     public bool Approved => Status == SecondStepStatus.Approved;
+
+    internal static SecondStepResult From(JsonElement j) => new(
+        JsonFields.Enum<SecondStepStatus>(j, "status"),
+        JsonFields.OptGuid(j, "challengeId"),
+        JsonFields.OptInt(j, "attemptsRemaining"),
+        JsonFields.OptInt(j, "recoveryCodesRemaining"),
+        JsonFields.OptStr(j, "approvedWith"));
 }

@@ -23,6 +23,9 @@ internal static class JsonFields
     /// </summary>
     public static Guid Guid(this JsonElement j, string name) => System.Guid.Parse(j.Str(name));
 
+    public static Guid? OptGuid(this JsonElement j, string name) =>
+        j.OptStr(name) is { } s ? System.Guid.Parse(s) : null;
+
     /// <summary>
     /// A fractional value or one outside the int range reads as absent, so it throws Missing.
     /// </summary>
