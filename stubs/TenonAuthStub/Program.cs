@@ -77,9 +77,11 @@ public static class TenonAuthStub
             lock (u)
             {
                 if (b.Code is null || !u.RecoveryCodes.Remove(b.Code)) return Results.BadRequest();
+                var challengeId = Guid.NewGuid();
+                challenges[challengeId] = new("recovery", b.Code) { Status = "approved" };
                 return Data(new
                 {
-                    verified = true, challenge = new { id = Guid.NewGuid(), status = "approved" },
+                    verified = true, challenge = new { id = challengeId, status = "approved" },
                     recoveryCodesRemaining = u.RecoveryCodes.Count,
                 });
             }
