@@ -1,5 +1,3 @@
-using System.Text.Json;
-
 namespace Tenon.Auth;
  
 public sealed class TenonAuthClientOptions {
