@@ -60,7 +60,7 @@ internal static class JsonFields
     /// </summary>
     public static T Enum<T>(this JsonElement j, string name) where T : struct =>
         System.Enum.TryParse<T>(j.Str(name).Replace("_", ""), true, out var v) && System.Enum.IsDefined(typeof(T), v)
-            ? v : (T)System.Enum.Parse(typeof(T), "Unknown");
+            ? v : System.Enum.Parse<T>("Unknown");
 
     /// <summary>
     /// Extra fraction digits are cut to seven: "10:00:00.123456789Z" becomes "10:00:00.1234567Z". A
