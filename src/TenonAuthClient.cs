@@ -1,3 +1,4 @@
+using System.Net;
 using System.Net.Http.Json;
 using System.Text.Json;
 using Tenon.Auth.Internal;
@@ -53,7 +54,7 @@ public sealed class TenonAuthClient
             try
             {
                 using var response = await _http.SendAsync(request, ct);
-                if ((int)response.StatusCode >= 500) { reason = UnavailableReason.ServerError; continue; }
+                if (response.StatusCode >= HttpStatusCode.InternalServerError) { reason = UnavailableReason.ServerError; continue; }
                 response.EnsureSuccessStatusCode();
                 using var doc = await JsonDocument.ParseAsync(await response.Content.ReadAsStreamAsync(ct), cancellationToken: ct);
                 return from(JsonFields.Obj(doc.RootElement, "data"));
